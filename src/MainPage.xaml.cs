@@ -16,7 +16,7 @@ public partial class MainPage : ContentPage
 
         _connection = new HubConnectionBuilder()
             .WithAutomaticReconnect()
-            .WithUrl("https://scores.example/score")
+            .WithUrl(Environment.GetEnvironmentVariable("SCORE_HUB_URL") ?? "https://scores.example/score")
             .Build();
 
         // Hub callbacks arrive off the UI thread, so the label update is dispatched to it.

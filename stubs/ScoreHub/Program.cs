@@ -13,7 +13,7 @@ namespace ScoreHub
         {
             var builder = WebApplication.CreateBuilder(args);
             builder.Services.AddSignalR();
-            builder.Services.AddSingleton<HighScore>();
+            builder.Services.AddSingleton<BestScore>();
             var app = builder.Build();
             app.MapHub<ScoreHub>("/score");
             return app;
@@ -23,27 +23,27 @@ namespace ScoreHub
     /// <summary>
     /// The highest count, who made it and when (UTC); its JSON is what ClickScore.FromJson reads.
     /// </summary>
-    public class HighScore
+    public class BestScore
     {
-        public int Count { get; set; }
+        public int HighScore { get; set; }
         public string Who { get; set; } = string.Empty;
         public DateTime When { get; set; }
     }
 
-    public class ScoreHub(HighScore best) : Hub
+    public class ScoreHub(BestScore best) : Hub
     {
         public async Task AddClick(int count, string who)
         {
             string json;
             lock (best)
             {
-                if (count > best.Count)
+                if (count > best.HighScore)
                 {
-                    best.Count = count;
+                    best.HighScore = count;
                     best.Who = who;
                     best.When = DateTime.UtcNow;
                 }
-                json = JsonSerializer.Serialize(new { HighScore = best.Count, best.Who, best.When });
+                json = JsonSerializer.Serialize(best);
             }
             await Clients.All.SendAsync("ReceiveScore", json);
         }

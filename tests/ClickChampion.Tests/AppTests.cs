@@ -10,23 +10,19 @@ namespace ClickChampion.Tests;
 /// </summary>
 public class AppTests
 {
-    static readonly string HubUrl = StartHub();
     readonly string folder = Directory.CreateTempSubdirectory("ClickChampion").FullName;
 
-    static string StartHub()
+    static AppTests()
     {
         var hub = ScoreHub.ScoreServer.Build(["--urls", "http://127.0.0.1:0"]);
         hub.StartAsync().Wait();
-        var url = hub.Urls.First() + "/score";
-        Environment.SetEnvironmentVariable("SCORE_HUB_URL", url);
-        return url;
+        Environment.SetEnvironmentVariable("SCORE_HUB_URL", hub.Urls.First() + "/score");
     }
 
     string PreferencesFile => Path.Combine(folder, "preferences.json");
 
     MainPage Start(string? preferences = null)
     {
-        Assert.NotNull(HubUrl);
         if (preferences != null)
             File.WriteAllText(PreferencesFile, preferences);
         return Host.Platform.Start(PreferencesFile);

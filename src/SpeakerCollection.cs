@@ -165,7 +165,7 @@ public class SpeakerCollection : List<Speaker>
                 { "CounterBtn1", "Clicked {0} time" },
                 { "CounterBtnN", "Clicked {0} times" },
                 { "Title", "Click champion" },
-                { "HighScore", "Highscore is {0} clicks by {1} at {2:MMMM yyyy h:mm}" },
+                { "HighScore", "Highscore is {0} clicks by {1} at {2:d MMMM yyyy h:mm}" },
             }
         },
     };

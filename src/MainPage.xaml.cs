@@ -58,8 +58,13 @@ public partial class MainPage : ContentPage
         LanguagePicker.SelectedIndex = savedSpeaker;
         Pitch.Value = savedpitch;
 
+        // An unreachable or reconnecting hub leaves the page without scores; the next appearing tries again.
         if (_connection != null && _connection.State != HubConnectionState.Connected)
-            await _connection.StartAsync();
+            try
+            {
+                await _connection.StartAsync();
+            }
+            catch { }
 
         base.OnAppearing();
     }
@@ -101,8 +106,12 @@ public partial class MainPage : ContentPage
         await Speakers.Current.Speak(text, (int)Pitch.Value, stop.Value);
 
         // Reported only after the speech finishes or is cancelled; a cancellation exception from
-        // Speak skips this report.
-        await _connection.InvokeAsync("AddClick", count, Environment.UserName);
+        // Speak skips this report, and so does a hub connection that is down.
+        try
+        {
+            await _connection.InvokeAsync("AddClick", count, Environment.UserName);
+        }
+        catch { }
     }
 
     private void OnPickerSelectedIndexChanged(object sender, EventArgs e)

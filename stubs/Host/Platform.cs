@@ -13,7 +13,7 @@ public static class Platform
 {
     /// <summary>
     /// Sets up the stand-ins, then lets MAUI create the window and show MainPage, and returns that page once
-    /// its hub connection is up. The preferences file is by default in the user's local application data.
+    /// its hub connection is up or has failed. The preferences file is by default in the user's local application data.
     /// </summary>
     public static MainPage Start(string? preferencesFile = null)
     {
@@ -34,7 +34,7 @@ public static class Platform
         // What a platform's shell renderer does: it creates the current content's page, which then appears.
         var page = (MainPage)((IShellContentController)AppShell.Instance.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
         var hub = (HubConnection)typeof(MainPage).GetField("_connection", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(page)!;
-        SpinWait.SpinUntil(() => hub.State == HubConnectionState.Connected, TimeSpan.FromSeconds(30));
+        SpinWait.SpinUntil(() => hub.State != HubConnectionState.Connecting, TimeSpan.FromSeconds(30));
         return page;
     }
 

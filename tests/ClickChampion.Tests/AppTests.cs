@@ -71,6 +71,26 @@ public class AppTests
     }
 
     [Fact]
+    public void StartAndClicksGoOnWhileTheScoreServerIsDown()
+    {
+        var hub = Environment.GetEnvironmentVariable("SCORE_HUB_URL");
+        Environment.SetEnvironmentVariable("SCORE_HUB_URL", "http://127.0.0.1:1/score");
+        try
+        {
+            var page = Start();
+
+            Click(page);
+
+            Assert.Equal("Clicked 1 time", Text(page, "HelloWorld"));
+            Assert.Equal("1", Stored()["Count"]);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("SCORE_HUB_URL", hub);
+        }
+    }
+
+    [Fact]
     public void PickingTheDutchVoiceShowsDutch()
     {
         var page = Start();

@@ -210,8 +210,8 @@ public class SpeakerCollection : List<Speaker>
     {
         string lang = this[currentSpeaker].LanguageCode;
         string[] txts = speechTexts[lang];
-        int text = (count == 1) ? 0 : rnd.Next(1, txts.Length-1);
-        return string.Format(txts[text], count, highscore);
+        int index = (count == 1) ? 0 : rnd.Next(1, txts.Length-1);
+        return string.Format(txts[index], count, highscore);
     }
 
     /// <summary>

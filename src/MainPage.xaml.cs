@@ -131,7 +131,7 @@ public partial class MainPage : ContentPage
                 AppShell.Instance.Content.Title = Speakers.GetScreenText("Title");
                 Preferences.Set("Speaker", $"{idx}");
             }
-            catch { };
+            catch { }
         }
     }
 }

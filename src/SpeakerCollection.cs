@@ -179,7 +179,7 @@ public class SpeakerCollection : List<Speaker>
             var locales = await TextToSpeech.Default.GetLocalesAsync();
             foreach (var locale in locales)
             {
-                if (speechTexts.ContainsKey(locale.Language[..2]) == true)
+                if (speechTexts.ContainsKey(locale.Language[..2]))
                 {
                     Add(new Speaker(locale));
                 }
